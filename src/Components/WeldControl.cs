@@ -54,6 +54,7 @@ public partial class WeldControl : BaseControl {
         SuspendLayout();
 
         _displayPercent = percent;
+        displayFlow.Height = (int)(ContentPanel.Height * _displayPercent);
         UpdatePlotLayout();
 
         ResumeLayout();
@@ -250,6 +251,8 @@ public partial class WeldControl : BaseControl {
             BackColor = Color.FromArgb(36, 59, 118)
         };
         ContentPanel.Controls.Add(plotFlow);
+        // Docking lays out the front control last, so the filling chart area goes below the tiles.
+        plotFlow.BringToFront();
         ContentPanel.Resize += (sender, e) => {
             // The height must be set first, because UpdatePlotLayout splits plotFlow.Height among
             // the plots.

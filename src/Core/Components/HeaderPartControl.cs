@@ -103,6 +103,9 @@ namespace Core.Components
                 Invalidate();
             }
         }
+        // Mono's WinForms has no Control.DeviceDpi; the screen's DPI stands in for it.
+        private new int DeviceDpi { get { using (var g = Graphics.FromHwnd(IntPtr.Zero)) return (int)g.DpiX; } }
+
         public HeaderPartControl()
         {
             // 基础设置
