@@ -14,11 +14,12 @@ namespace Logger
         private static void Write(string level, string message)
         {
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
+            var now = DateTime.Now;
             lock (_lock)
             {
                 Directory.CreateDirectory(folder);
-                File.AppendAllText(Path.Combine(folder, $"{DateTime.Now:yyyy-MM-dd}.log"),
-                    $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] {message}{Environment.NewLine}");
+                File.AppendAllText(Path.Combine(folder, $"{now:yyyy-MM-dd}.log"),
+                    $"{now:yyyy-MM-dd HH:mm:ss.fff} [{level}] {message}{Environment.NewLine}");
             }
         }
     }

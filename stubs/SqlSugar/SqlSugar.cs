@@ -79,11 +79,13 @@ public class AdoProvider(string connectionString) {
     public List<T> SqlQuery<T>(string sql, List<SugarParameter> parameters) where T : new() {
         using var connection = Open(sql, parameters, out var command);
         using var reader = command.ExecuteReader();
+        var properties = Enumerable.Range(0, reader.FieldCount)
+            .Select(i => typeof(T).GetProperty(reader.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)).ToArray();
         var rows = new List<T>();
         while (reader.Read()) {
             var row = new T();
             for (var i = 0; i < reader.FieldCount; i++) {
-                var property = typeof(T).GetProperty(reader.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                var property = properties[i];
                 if (property is null || reader.IsDBNull(i)) continue;
                 var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
                 property.SetValue(row, Convert.ChangeType(reader.GetValue(i), type, CultureInfo.InvariantCulture));

@@ -103,8 +103,9 @@ namespace Core.Components
                 Invalidate();
             }
         }
-        // Mono's WinForms has no Control.DeviceDpi; the screen's DPI stands in for it.
-        private new int DeviceDpi { get { using (var g = Graphics.FromHwnd(IntPtr.Zero)) return (int)g.DpiX; } }
+        // Mono's WinForms has no Control.DeviceDpi; the screen's DPI, read once, stands in for it.
+        private new readonly int DeviceDpi = ScreenDpi();
+        private static int ScreenDpi() { using (var g = Graphics.FromHwnd(IntPtr.Zero)) return (int)g.DpiX; }
 
         public HeaderPartControl()
         {
