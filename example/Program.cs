@@ -23,7 +23,6 @@ weld.OnOverLimit += (title, message) => Console.WriteLine(message);
 
 var form = new Form { Text = "Weld station example", Size = new Size(1200, 800) };
 form.Controls.Add(weld);
-// Docked once its plots are in: a WeldControl laid out with no plot gives the tiles the whole height.
 weld.Dock = DockStyle.Fill;
 dce.OnDataReceived += (latest, welds) => form.BeginInvoke(new Action(() => {
     weld.SetDisplay("current", latest.ActualWeldCurrent1).SetDisplay("time", latest.ActualWeldTime)

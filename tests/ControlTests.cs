@@ -87,6 +87,8 @@ public class ControlTests {
     [Fact]
     public void PlotsShareKeysStackUpToFiveAndTakeTwoColumnsFromSix() {
         var weld = new WeldControl();
+        weld.Height += 100; // laid out before any plot: the tiles take the whole height
+        Assert.Equal(weld.ContentPanel.Height, Area(weld, DockStyle.Top).Height);
         var config = new WeldControlPlotConfig();
         weld.AddPlot("a", [1, 2], config);
         weld.AddPlot("a", [3, 4], config with { Label = "second" });
@@ -101,6 +103,8 @@ public class ControlTests {
         weld.RemovePlot("f");
         Assert.Equal(5, Plots(weld).Count);
         Assert.All(Plots(weld), p => Assert.Equal(width - 40, p.Width));
+        weld.Height -= 100; // with plots, a resize gives the tiles their share again
+        Assert.Equal((int)(weld.ContentPanel.Height * 0.25) - 10, Area(weld, DockStyle.Top).Height);
 
         weld.ChangeDisplayAreaSize(0.5);
         var height = weld.ContentPanel.Height;

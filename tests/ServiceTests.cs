@@ -39,6 +39,7 @@ public class ServiceTests {
         await service.StartAsync();
         await Task.Delay(500); // the timer's first tick, at start, finds nothing queued
         await service.StopAsync();
+        service.ProductCode = "P-2"; // the next part is set before the queued process is read
         var now = DateTime.Now;
         AddWeld(dce, 1, now.AddHours(-1));
         AddWeld(dce, 2, now.AddSeconds(10));
@@ -54,7 +55,7 @@ public class ServiceTests {
     }
 
     [Fact]
-    public async Task DceServiceSkipsAnEmptyQueueAnEmptyWindowAndAWeldAlreadyStored() {
+    public async Task DceServiceSkipsAnEmptyQueueAnEmptyWindowAndAWeldAlreadyStoredAndOutlastsFailures() {
         Sugar local = Database("local.db", "Data/schema.sql"), dce = Database("dce.db", "dce-welds.sql");
         var service = new DceService(local, dce) { ProductCode = "P-2" };
         var received = 0;
@@ -73,6 +74,19 @@ public class ServiceTests {
         Tick(service);
         Assert.Equal(2, Assert.Single(Rows<DceStudRecord>(local)).WeldID);
         Assert.Equal(1, received);
+
+        // A failed query keeps the process queued for the next tick; a failed insert is logged.
+        dce.GetDb().Ado.ExecuteCommand("ALTER TABLE Welds RENAME TO Offline");
+        await service.StopAsync();
+        Tick(service);
+        dce.GetDb().Ado.ExecuteCommand("ALTER TABLE Offline RENAME TO Welds");
+        AddWeld(dce, 3, DateTime.Now.AddSeconds(30));
+        local.GetDb().Ado.ExecuteCommand("ALTER TABLE DceStudRecord RENAME TO Offline");
+        var log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", $"{DateTime.Now:yyyy-MM-dd}.log");
+        var logged = File.ReadAllText(log).Length;
+        Tick(service);
+        Assert.Equal(2, received);
+        Assert.Contains("插入DCE Link数据失败", File.ReadAllText(log).Substring(logged));
     }
 
     [Fact]

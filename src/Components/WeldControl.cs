@@ -34,6 +34,7 @@ public partial class WeldControl : BaseControl {
     private FlowLayoutPanel plotFlow;
     private Dictionary<string, ValueDisplayControl> displayControlsDict = [];
     private Dictionary<string, PlotControl> plotControlsDict = [];
+    private HashSet<ValueDisplayControl> overLimitForwarded = [];
     private double _displayPercent = 0.25;
     /// <summary>
     /// The plot area takes what the display area leaves; for example 0.25 leaves 0.75.
@@ -128,6 +129,7 @@ public partial class WeldControl : BaseControl {
         // Only a display with both limits set gets its over-limit event forwarded here; one with a
         // single limit stays silent until SetThreshold is called.
         if(config.MaxValue != double.MaxValue && config.MinValue != double.MinValue) {
+            overLimitForwarded.Add(control);
             control.OnOverLimit += () => {
                 // Value is parsed as a number, and anything not above MaxValue is reported as
                 // below the lower limit.
@@ -209,7 +211,8 @@ public partial class WeldControl : BaseControl {
         if (displayControlsDict.TryGetValue(name, out var display)) {
             display.MaxValue = Convert.ToDouble(upper);
             display.MinValue = Convert.ToDouble(lower);
-            display.OnOverLimit += () => {
+            // A display forwards its over-limit event once, however often its limits are set.
+            if (overLimitForwarded.Add(display)) display.OnOverLimit += () => {
                 bool isMax = Convert.ToDouble(display.Value) > display.MaxValue;
                 var msg = $"{display.Title}采集值{display.Value}{(isMax ? "高于" : "低于")}阈值设置: {(isMax ? display.MaxValue : display.MinValue)}";
                 OnOverLimit?.Invoke(display.Title, msg);
@@ -238,6 +241,8 @@ public partial class WeldControl : BaseControl {
         if (displayControlsDict.TryGetValue(name, out var display)) {
             displayFlow.Controls.Remove(display);
             displayControlsDict.Remove(name);
+            overLimitForwarded.Remove(display);
+            display.Dispose();
         }
     }
 
@@ -336,12 +341,13 @@ public partial class WeldControl : BaseControl {
         var width = ContentPanel.Width;
         var height = plotFlow.Height;
 
-        // With no plots the chart area is hidden and the display share is set to the whole height,
-        // which later resizes and ChangeDisplayAreaSize see.
+        // With no plots the chart area is hidden and the display area takes the whole height; its
+        // share is kept and given back when a plot comes.
         if(cnt == 0) {
             plotFlow.Visible = false;
-            _displayPercent = 1.0d;
+            displayFlow.Height = ContentPanel.Height;
         } else {
+            if (displayFlow.Height >= ContentPanel.Height) displayFlow.Height = (int)(ContentPanel.Height * _displayPercent);
             plotFlow.Visible = true;
             // Up to five plots are stacked, each taking an equal slice of the height; for example
             // a height of 800 with 4 plots gives 800 / 4 - 15 = 185 each.
@@ -373,6 +379,7 @@ public partial class WeldControl : BaseControl {
         if (plotControlsDict.TryGetValue(name, out var plot)) {
             plotFlow.Controls.Remove(plot);
             plotControlsDict.Remove(name);
+            plot.Dispose();
             UpdatePlotLayout();
         }
     }

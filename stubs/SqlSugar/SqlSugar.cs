@@ -54,8 +54,9 @@ public class SqlSugarClient(ConnectionConfig config) {
 }
 
 public class Command<T>(AdoProvider ado, string sql, List<PropertyInfo> columns, T entity) {
-    public Task<int> ExecuteCommandAsync() =>
-        Task.FromResult(ado.ExecuteCommand(sql, columns.Select(p => new SugarParameter("@" + p.Name, p.GetValue(entity))).ToArray()));
+    // Runs at once; a failure comes back in the task, as from a real asynchronous command.
+    public async Task<int> ExecuteCommandAsync() =>
+        ado.ExecuteCommand(sql, columns.Select(p => new SugarParameter("@" + p.Name, p.GetValue(entity))).ToArray());
 }
 
 public class Queryable<T>(IEnumerable<T> rows) {

@@ -13,7 +13,7 @@ namespace Core.BizServices
 {
     /// <summary>
     /// Polls a stud-welding database on a timer and stores only the newest weld of each finished
-    /// process, tagged with the current part code.
+    /// process, tagged with the part code of that process.
     /// </summary>
     public class DceService
     {
@@ -103,10 +103,10 @@ namespace Core.BizServices
         {
             //当队列没有待处理的记录时直接返回不执行
             if (dceQueue.Count==0) return;
-            //当队列有记录时取出最早的记录
+            //当队列有记录时读取最早的记录，查询成功后才将其出队
 
             DceProcessRecord data;
-            dceQueue.TryDequeue(out data);
+            dceQueue.TryPeek(out data);
 
             //判断这条记录是否为空
             if (data == null)
@@ -132,7 +132,17 @@ WHERE Timew >= @StartTime
     new SugarParameter("@EndTime", endTime)
 };
 
-            List<DceStudRecord> datas = _dceSugar.GetDb().Ado.SqlQuery<DceStudRecord>(sql, parameters);
+            List<DceStudRecord> datas;
+            try
+            {
+                datas = _dceSugar.GetDb().Ado.SqlQuery<DceStudRecord>(sql, parameters);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("查询DCE Link数据失败", ex);
+                return;
+            }
+            dceQueue.TryDequeue(out _);
             Log.Debug($"[DceService]{startTime} - {endTime}查询到{datas.Count}条数据");
             // The collection is cleared before the empty check, so listeners holding it see it
             // emptied when nothing matches.
@@ -159,12 +169,11 @@ WHERE Timew >= @StartTime
             }
 
             _currentRecord = lastestRecord;
-            // SerialNo takes the service's current ProductCode, not the queued record's, so it
-            // reflects whatever part is set when the tick runs.
-            lastestRecord.SerialNo = ProductCode;
+            // SerialNo takes the part code captured when the process ended.
+            lastestRecord.SerialNo = data.ProductCode;
             try
             {
-                _localSugar.InsertAsync<DceStudRecord>(lastestRecord);
+                await _localSugar.InsertAsync<DceStudRecord>(lastestRecord);
             }
             catch (Exception ex)
             {
