@@ -148,18 +148,15 @@ namespace Core.Components
             // ===== 2. 计算区域划分 =====
             float statusWidth = Math.Min(Height, Width * 0.20f);
             // 右侧区域占30%宽度，最大200（按DPI缩放）
-            float titleWidth = Math.Min(Width * 0.30f, (int)(200 * (DeviceDpi / 96f)));
+            float codeWidth = Math.Min(Width * 0.30f, (int)(200 * (DeviceDpi / 96f)));
             // This is the remainder after the other two regions. For example, at 96 DPI with a
             // 400×40 control, status is min(40, 80) = 40, the right region is min(120, 200) = 120,
             // and the middle is 240. A very narrow control can make this negative.
-            float codeWidth = Width - statusWidth - titleWidth;
+            float titleWidth = Width - statusWidth - codeWidth;
 
             var statusRect = new RectangleF(0, 0, statusWidth, Height);
-            // The middle rectangle takes the leftover width held in codeWidth and shows the title,
-            // while the right rectangle takes titleWidth and shows the code, so the variable names
-            // do not match the regions they size.
-            var titleRect = new RectangleF(statusWidth, 0, codeWidth, Height);
-            var codeRect = new RectangleF(statusWidth + codeWidth, 0, titleWidth, Height);
+            var titleRect = new RectangleF(statusWidth, 0, titleWidth, Height);
+            var codeRect = new RectangleF(statusWidth + titleWidth, 0, codeWidth, Height);
 
             // ===== 3. 绘制状态区域 - 三个圆角长方形指示灯 =====
             DrawStatusArea(g, statusRect);
