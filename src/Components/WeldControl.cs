@@ -17,7 +17,7 @@ public class WeldControlDisplayConfig() {
     public Color BorderColor { get; set; } = Colors.Info;
     public double MaxValue { get; set; } = double.MaxValue;
     public double MinValue { get; set; } = double.MinValue;
-};
+}
 public struct WeldControlPlotConfig() {
     public string Label { get; set; } = "Data";
     public string Title { get; set; } = "Plot";

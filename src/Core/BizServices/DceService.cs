@@ -99,7 +99,7 @@ namespace Core.BizServices
         /// Each tick handles at most one queued process, so a backlog drains one record per two
         /// minutes.
         /// </summary>
-        private async void QueryDataAsync(object status)
+        private async void QueryDataAsync(object state)
         {
             //当队列没有待处理的记录时直接返回不执行
             if (dceQueue.Count==0) return;
@@ -149,31 +149,30 @@ WHERE Timew >= @StartTime
             _data.Clear();
             if (datas == null || datas.Count == 0)
             {
-                Log.Debug($"没有匹配到新的螺柱焊数据，结束查询流程");
+                Log.Debug("没有匹配到新的螺柱焊数据，结束查询流程");
                 return;
             }
 
-            // ✅ 构建新的 ObservableCollection
-            var newCollection = new ObservableCollection<DceStudRecord>(datas);
+            // 构建新的 ObservableCollection
             // A new collection replaces the old one rather than being filled in place; holders of
             // the earlier reference keep the old contents.
-            _data = newCollection;
+            _data = new ObservableCollection<DceStudRecord>(datas);
 
-            // ✅ 处理最新记录：避免重复处理
-            var lastestRecord = datas.Last();
+            // 处理最新记录：避免重复处理
+            var latestRecord = datas.Last();
             // Skips when the latest weld equals the one already stored, so overlapping windows do
             // not insert or notify twice.
-            if (_currentRecord != null && _currentRecord.WeldID == lastestRecord.WeldID)
+            if (_currentRecord != null && _currentRecord.WeldID == latestRecord.WeldID)
             {
                 return;
             }
 
-            _currentRecord = lastestRecord;
+            _currentRecord = latestRecord;
             // SerialNo takes the part code captured when the process ended.
-            lastestRecord.SerialNo = data.ProductCode;
+            latestRecord.SerialNo = data.ProductCode;
             try
             {
-                await _localSugar.InsertAsync<DceStudRecord>(lastestRecord);
+                await _localSugar.InsertAsync<DceStudRecord>(latestRecord);
             }
             catch (Exception ex)
             {
@@ -182,7 +181,7 @@ WHERE Timew >= @StartTime
 
             try
             {
-                OnDataReceived?.Invoke(lastestRecord, _data);
+                OnDataReceived?.Invoke(latestRecord, _data);
             }
             catch (Exception ex)
             {

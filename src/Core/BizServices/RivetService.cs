@@ -16,7 +16,7 @@ namespace Core.BizServices
         /// <summary>
         /// Force and offset default to zero and quality to "OK" when the caller gives none.
         /// </summary>
-        public async Task AddRivetRecord(string serialNo, double force = 0.0, double offset = 0.0, string? quality = ("OK"))
+        public async Task AddRivetRecord(string serialNo, double force = 0.0, double offset = 0.0, string? quality = "OK")
         {
 
             await _sugar.GetDb().Insertable(new RivetRecord
